@@ -944,10 +944,11 @@ namespace ObmeRel
 			if (Encoding == 3)
 			{
 				IntPtr mtGetBarStringResult = mtGetBarString(hBarcode, (short)nBarcode);
-				// The ANSI read only finds where the null-terminated string ends. The raw bytes
-				// are then copied and decoded as UTF-8, so multi-byte sequences become single
-				// characters.
-				int strLen = Marshal.PtrToStringAnsi(mtGetBarStringResult).Length;
+				// The bytes up to the terminating null are copied and decoded as UTF-8, so
+				// multi-byte sequences become single characters.
+				int strLen = 0;
+				while (Marshal.ReadByte(mtGetBarStringResult, strLen) != 0)
+					strLen++;
 				byte[] buff = new byte[strLen];
 
 				Marshal.Copy(mtGetBarStringResult, buff, 0, strLen);
