@@ -178,7 +178,7 @@ static void scanView(Instance *h, const ImageView &image, int page)
 			b.tlx = std::min(b.tlx, left + p.x), b.tly = std::min(b.tly, top + p.y);
 			b.brx = std::max(b.brx, left + p.x), b.bry = std::max(b.bry, top + p.y);
 		}
-		// Orientation in degrees, 0 left to right, clockwise: 1, 2, 4 or 8
+		// Orientation in degrees clockwise: 0 left to right (1), 90 top to bottom (2), 180 (4), 270 (8)
 		b.direction = 1 << (((int)std::lround(found.orientation() / 90.0) % 4 + 4) % 4);
 		h->results.push_back(b);
 		if (!h->s.MultipleRead)
@@ -421,8 +421,9 @@ API int mtLoadXMLSettings(Instance *h, const char *x, BOOL silent)
 API int mtExportXMLSettings(Instance *h, const char *path)
 {
 	FILE *file = fopen(path, "w");
-	if (!begin(h) || !file)
-		return fail(h, ErrorWrite, errno);
+	if (!file)
+		return fail(begin(h), ErrorWrite, errno);
+	begin(h);
 	fprintf(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Settings>\n");
 	for (auto &setting : settingList)
 		fprintf(file, "\t<%s>%d</%s>\n", setting.name, h->s.*setting.field, setting.name);

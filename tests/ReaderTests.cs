@@ -104,17 +104,25 @@ namespace ObmeRel.Tests
 			}
 		}
 
+		/// <summary>
+		/// pages.tif and pages.pdf hold a Code128 on their first page and a Code39 on the second.
+		/// </summary>
+		static void AssertBothPages(BarcodeReader reader, string name)
+		{
+			Assert.Equal(2, reader.ScanBarCode(Data(name)));
+			Assert.Equal("PAGE-1", reader.GetBarString(1));
+			Assert.Equal(1, reader.GetBarStringPage(1));
+			Assert.Equal("PAGE-2", reader.GetBarString(2));
+			Assert.Equal("CODE39", reader.GetBarStringType(2));
+			Assert.Equal(2, reader.GetBarStringPage(2));
+		}
+
 		[Fact]
 		public void ScansEveryTiffPageOrOnlyPageNo()
 		{
 			using (BarcodeReader reader = new BarcodeReader(Stubs))
 			{
-				Assert.Equal(2, reader.ScanBarCode(Data("pages.tif")));
-				Assert.Equal("PAGE-1", reader.GetBarString(1));
-				Assert.Equal(1, reader.GetBarStringPage(1));
-				Assert.Equal("PAGE-2", reader.GetBarString(2));
-				Assert.Equal("CODE39", reader.GetBarStringType(2));
-				Assert.Equal(2, reader.GetBarStringPage(2));
+				AssertBothPages(reader, "pages.tif");
 
 				reader.PageNo = 2;
 				Assert.Equal(1, reader.ScanBarCode(Data("pages.tif")));
@@ -201,11 +209,7 @@ namespace ObmeRel.Tests
 		{
 			using (BarcodeReader reader = new BarcodeReader(Stubs))
 			{
-				Assert.Equal(2, reader.ScanBarCode(Data("pages.pdf")));
-				Assert.Equal("PAGE-1", reader.GetBarString(1));
-				Assert.Equal(1, reader.GetBarStringPage(1));
-				Assert.Equal("PAGE-2", reader.GetBarString(2));
-				Assert.Equal(2, reader.GetBarStringPage(2));
+				AssertBothPages(reader, "pages.pdf");
 			}
 		}
 
