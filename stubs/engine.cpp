@@ -48,7 +48,7 @@ typedef int BOOL;
 	GET_SET(int16_t, MaxLength, MaxLength, 0) GET_SET(int16_t, ColorThreshold, ColorThreshold, 0) \
 	GET_SET(int16_t, MinSeparation, MinSeparation, 0) GET_SET(BOOL, Code39Checksum, Code39Checksum, 0) \
 	GET_SET(BOOL, ExtendedCode39, ExtendedCode39, 0) GET_SET(BOOL, ErrorCorrection, ErrorCorrection, 0) \
-	GET_SET(BOOL, ReadNumeric, ReadNumeric, 0) SET_ONLY(int16_t, TifSplitMode, TifSplitMode, 0) \
+	GET_SET(BOOL, ReadNumeric, ReadNumeric, 1) SET_ONLY(int16_t, TifSplitMode, TifSplitMode, 0) \
 	GET_SET(int16_t, MinSpaceBarWidth, MinSpaceBarWidth, 0) GET_SET(BOOL, ReadPDF417, ReadPDF417, 1) \
 	GET_SET(BOOL, Photometric, Photometric, 0) GET_SET(int16_t, PdfBpp, PdfBpp, 0) \
 	GET_SET(int16_t, PdfDpi, PdfDpi, 200) GET_SET(int16_t, SkewLineJump, SkewLineJump, 0) \

@@ -36,7 +36,9 @@ namespace ObmeRel.Tests
 			{
 				using (reader)
 				{
-					Assert.True(reader.ReadCode128 && reader.ReadQRCode && reader.ReadDatabar && reader.ReadEAN13);
+					foreach (System.Reflection.FieldInfo field in typeof(BarcodeReader).GetFields())
+						if (field.Name.StartsWith("Read"))
+							Assert.True((bool)field.GetValue(reader), field.Name);
 					Assert.True(reader.Photometric);
 					Assert.True(reader.MultipleRead);
 					Assert.Equal(200, reader.PdfDpi);
