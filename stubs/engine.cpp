@@ -420,10 +420,10 @@ API int mtLoadXMLSettings(Instance *h, const char *x, BOOL silent)
 
 API int mtExportXMLSettings(Instance *h, const char *path)
 {
+	begin(h);
 	FILE *file = fopen(path, "w");
 	if (!file)
-		return fail(begin(h), ErrorWrite, errno);
-	begin(h);
+		return fail(h, ErrorWrite, errno);
 	fprintf(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Settings>\n");
 	for (auto &setting : settingList)
 		fprintf(file, "\t<%s>%d</%s>\n", setting.name, h->s.*setting.field, setting.name);
@@ -473,7 +473,7 @@ API int16_t mtScanBarCodeFromBitmapA(Instance *h, int type, int width, int heigh
 {
 	begin(h)->results.clear();
 	if (bitsPixel != 1 && bitsPixel != 8 && bitsPixel != 24)
-		return fail(h, ErrorArgument, EINVAL) - 1;
+		return fail(h, ErrorArgument, EINVAL), -1;
 	uint8_t grey[256];
 	for (int i = 0; i < 256; i++)
 		grey[i] = bitsPixel == 1 ? i * 255 : i;
@@ -485,7 +485,9 @@ API int16_t mtScanBarCodeFromBitmapA(Instance *h, int type, int width, int heigh
 API int16_t mtScanBarCodeFromBitmap(Instance *h, void *hBitmap)
 {
 	begin(h)->results.clear();
-	return scanGdipBitmap(h, hBitmap, 1) ? (int16_t)h->results.size() : fail(h, ErrorImage, 0) - 1;
+	if (!scanGdipBitmap(h, hBitmap, 1))
+		return fail(h, ErrorImage, 0), -1;
+	return (int16_t)h->results.size();
 }
 
 // A packed DIB: BITMAPINFOHEADER, colour table, rows padded to 4 bytes, bottom-up when the
@@ -498,7 +500,7 @@ API int16_t mtScanBarCodeFromDIB(Instance *h, const uint8_t *dib)
 	memcpy(&size, dib, 4), memcpy(&width, dib + 4, 4), memcpy(&height, dib + 8, 4);
 	memcpy(&bitsPixel, dib + 14, 2), memcpy(&compression, dib + 16, 4), memcpy(&used, dib + 32, 4);
 	if (bitsPixel != 1 && bitsPixel != 8 && bitsPixel != 24 && bitsPixel != 32)
-		return fail(h, ErrorArgument, EINVAL) - 1;
+		return fail(h, ErrorArgument, EINVAL), -1;
 	int colours = bitsPixel <= 8 ? (used ? used : 1 << bitsPixel) : 0;
 	const uint8_t *table = dib + size, *bits = table + colours * 4 + (compression == 3 ? 12 : 0);
 	uint8_t grey[256] = { 0 };
