@@ -899,11 +899,12 @@ namespace ObmeRel
 		#region Utility and Message Box Functions
 
 		/// <summary>
-		/// Every path and string sent to the engine is converted here as UTF-8.
+		/// Every path and string sent to the engine is converted here as UTF-8, ending in the NUL
+		/// that the engine reads up to.
 		/// </summary>
 		private byte[] StrToByteArray(string str)
 		{
-			return encoding.GetBytes(str);
+			return encoding.GetBytes(str + "\0");
 		}
 
 		/// <summary>
@@ -1064,19 +1065,19 @@ namespace ObmeRel
 			else
 			{
 				// The image is in a different memory order, so scan a GDI bitmap copy of it instead.
+				// GDI+ makes no copy of a locked bitmap, so the lock is released first.
+				bmp.UnlockBits(bmd);
 				IntPtr hBitmap = bmp.GetHbitmap();
 				// A zero handle means no GDI copy was made, so -1 is returned without calling the
 				// engine.
 				if (hBitmap == IntPtr.Zero)
 				{
-					bmp.UnlockBits(bmd);
 					return -1;
 				}
 				int res = mtScanBarCodeFromBitmap(hBarcode, hBitmap);
 				// The GDI copy from GetHbitmap belongs to this method and is deleted once the
 				// engine has finished with it.
 				DeleteObject(hBitmap);
-				bmp.UnlockBits(bmd);
 				return res;
 			}
 		}

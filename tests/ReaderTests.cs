@@ -353,6 +353,8 @@ namespace ObmeRel.Tests
 		{
 			string folder = TempFolder();
 			string input = Path.Combine(folder, "job.xml"), output = Path.Combine(folder, "out.xml");
+			// An input path whose length is a multiple of 8 is followed by no zero padding
+			input = input.Insert(input.Length - 4, new string('x', (8 - input.Length % 8) % 8));
 			File.WriteAllText(input, "<Job>\n<ReadCode39>0</ReadCode39>\n<File>" + Data("code128.png") + "</File>\n<File>" + Data("pages.tif") + "</File>\n</Job>\n");
 			using (BarcodeReader reader = new BarcodeReader(Stubs))
 			{
