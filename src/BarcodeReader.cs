@@ -958,26 +958,22 @@ namespace ObmeRel
 			}
 			else
 			{
-				IntPtr mtGetBarStringResult = mtGetBarString(hBarcode, (short)nBarcode);
-				return Marshal.PtrToStringAnsi(mtGetBarStringResult);				
+				return Marshal.PtrToStringAnsi(mtGetBarString(hBarcode, (short)nBarcode));
 			}
 		}
 
 		public byte[] GetBarStringBytes(int nBarcode)
 		{
-			IntPtr mtGetBarStringResult = mtGetBarString(hBarcode, (short)nBarcode);
-			string value = Marshal.PtrToStringAnsi(mtGetBarStringResult);
+			string value = Marshal.PtrToStringAnsi(mtGetBarString(hBarcode, (short)nBarcode));
 
 			// ISO-8859-1 writes one byte per character, so the array has one byte for each
 			// character of the ANSI string.
-			System.Text.Encoding enc = System.Text.Encoding.GetEncoding("ISO-8859-1");
-			return enc.GetBytes(value);
+			return System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(value);
 		}
 
 		public string GetBarStringType(int nBarcode)
 		{
-			IntPtr mtGetBarStringTypeResult = mtGetBarStringType(hBarcode, (short)nBarcode);
-			return Marshal.PtrToStringAnsi(mtGetBarStringTypeResult);
+			return Marshal.PtrToStringAnsi(mtGetBarStringType(hBarcode, (short)nBarcode));
 		}
 
 		public System.Drawing.Rectangle GetBarStringRect(int nBarcode)
@@ -988,8 +984,7 @@ namespace ObmeRel
 			int bottom = mtGetBarStringBry(hBarcode, (short)nBarcode);
 			// The engine gives two corners and Rectangle wants a size. Corners (10,20) and
 			// (110,50) become X 10, Y 20, width 100, height 30.
-			System.Drawing.Rectangle rect = new System.Drawing.Rectangle(left, top, right - left, bottom - top);
-			return rect;
+			return new System.Drawing.Rectangle(left, top, right - left, bottom - top);
 		}
 
 		public int SetScanRect(System.Drawing.Rectangle rect)
@@ -1311,12 +1306,10 @@ namespace ObmeRel
 			mtSetShowCodabarStartStop(hBarcode, (short)ShowCodabarStartStop);
 
 			// Special cases
-			byte[] lpszPattern = StrToByteArray(Pattern);
 			// Strings go to the engine as UTF-8 bytes, the same conversion used for file paths.
-			mtSetPattern(hBarcode, lpszPattern);
+			mtSetPattern(hBarcode, StrToByteArray(Pattern));
 
-			byte[] tifSplitPath = StrToByteArray(TifSplitPath);
-			mtSetTifSplitPath(hBarcode, tifSplitPath);
+			mtSetTifSplitPath(hBarcode, StrToByteArray(TifSplitPath));
 
 			byte[] licKey = StrToByteArray(LicenseKey);
 			mtSetLicenseKey(hBarcode, licKey);
