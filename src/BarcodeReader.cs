@@ -862,14 +862,14 @@ namespace ObmeRel
 				// Each FreeLibrary balances one successful LoadLibrary. Zero entries were skipped
 				// or failed to load.
 				if (pdfLibsHandles != null)
-					foreach (IntPtr i in pdfLibsHandles)
-						if (i != IntPtr.Zero)
-							FreeLibrary(i);
+					foreach (IntPtr hLibrary in pdfLibsHandles)
+						if (hLibrary != IntPtr.Zero)
+							FreeLibrary(hLibrary);
 
 				if (optPdfLibsHandles != null)
-					foreach (IntPtr i in optPdfLibsHandles)
-						if (i != IntPtr.Zero)
-							FreeLibrary(i);
+					foreach (IntPtr hLibrary in optPdfLibsHandles)
+						if (hLibrary != IntPtr.Zero)
+							FreeLibrary(hLibrary);
 
 				// If disposing equals true, dispose all managed 
 				// and unmanaged resources.
